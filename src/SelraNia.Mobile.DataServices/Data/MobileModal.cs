@@ -10,16 +10,11 @@ using SelraNia.Common.Types;
 using SelraNia.Common.Config;
 using SelraNia.Common.Logging;
 using SelraNia.Mobile.Common.Entities;
-using SelraNia.Mobile.Common.Entities.Dashboard;
-using SelraNia.Mobile.Common.Entities.Dashboard.Grouping;
-using SelraNia.Mobile.Common.Entities.Dashboard.Items;
-using SelraNia.Mobile.Common.Entities.Dashboard.Panels;
 using SelraNia.Shared.Web.Common.Entities;
 using SelraNia.Shared.Web.Common.Entities.Base;
 using SelraNia.Shared.Web.Common.Helpers;
 using SelraNia.Server.Logic;
 using SelraNia.Server.Data.Dashboard;
-using SelraNia.Shared.Web.Common.Entities.Security;
 using System.Collections;
 
 namespace SelraNia.Mobile.Data
@@ -76,7 +71,7 @@ namespace SelraNia.Mobile.Data
         public MobileSettingsItem GetSettings(long principalID, bool force)
         {
             Log.Debug($"Entering GetSettings parameters are: principalID: {principalID}");
-            MobileSettingsItem settings = EntityBaseCache<MobileSettingsItem>.GetItem(principalID);
+            MobileSettingsItem settings = force ? null : EntityBaseCache<MobileSettingsItem>.GetItem(principalID);
             if (settings == null)
             {
                 SqlConnection conn = GetConn();

@@ -1,9 +1,7 @@
 using SelraNia.Mobile.Common.Entities;
 using SelraNia.Server.Data.Dashboard.BusinessLogic;
 using SelraNia.Mobile.Data;
-using SelraNia.Server.HttpHandlers.Authentication;
 using SelraNia.Server.HttpHandlers.Handlers;
-using SelraNia.Shared.Web.Common.Entities.Dashboard.Panels;
 using SelraNia.Shared.Web.Common.Helpers;
 using System.Web;
 
