@@ -24,3 +24,11 @@ def test_login():
     assert call("MobileLogin.ashx", Username="anna", Password="wrong") is None
     assert call("MobileLogin.ashx", Username="anna", Password="secret", Domain="2") is None
     assert call("MobileLogin.ashx", Username="anna", Password="secret", Domain="any")["LoginName"] == "anna"
+
+
+def test_settings():
+    anna = user_info("anna", "secret")
+    for grouping in ([{"Name": "Sales", "Items": [1, 2]}], ["Ops"]):
+        call("SaveMobileSettings.ashx", anna, Settings=json.dumps({"PrincipalID": 2, "LeftGrouping": grouping}))
+        assert call("GetMobileSettings.ashx", anna, Force="true")["LeftGrouping"] == grouping
+    assert call("GetMobileSettings.ashx", user_info("bob", "hunter2"))["LeftGrouping"] is None
