@@ -32,3 +32,8 @@ def test_settings():
         call("SaveMobileSettings.ashx", anna, Settings=json.dumps({"PrincipalID": 2, "LeftGrouping": grouping}))
         assert call("GetMobileSettings.ashx", anna, Force="true")["LeftGrouping"] == grouping
     assert call("GetMobileSettings.ashx", user_info("bob", "hunter2"))["LeftGrouping"] is None
+
+
+def test_send_log():
+    requests.post(URL + "SendMobileLog.ashx", "proxy: started\n", headers=user_info("anna", "secret")).raise_for_status()
+    assert "Subject: Dashboard log sent by: Anna Berg" in open(os.path.dirname(__file__) + "/../mail.log").read()
