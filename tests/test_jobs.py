@@ -1,5 +1,6 @@
 import base64, json, os, re
 import requests
+from multiprocessing.pool import ThreadPool
 from cryptography.hazmat.primitives import padding
 from cryptography.hazmat.primitives.ciphers import Cipher, algorithms, modes
 
@@ -32,6 +33,8 @@ def test_settings():
         call("SaveMobileSettings.ashx", anna, Settings=json.dumps({"PrincipalID": 2, "LeftGrouping": grouping}))
         assert call("GetMobileSettings.ashx", anna, Force="true")["LeftGrouping"] == grouping
     assert call("GetMobileSettings.ashx", user_info("bob", "hunter2"))["LeftGrouping"] is None
+    with ThreadPool(16) as pool:
+        assert all(pool.map(lambda i: call("GetMobileSettings.ashx", anna), range(200)))
 
 
 def test_send_log():

@@ -1,14 +1,14 @@
 CREATE TABLE ABPrincipals
 (
-    PrincipalID BIGINT NOT NULL PRIMARY KEY,
-    LoginName NVARCHAR(256) NOT NULL,
-    PrincipalName NVARCHAR(256) NOT NULL,
-    Password NVARCHAR(256) NOT NULL,
-    DomainID BIGINT NOT NULL
+    PrincipalID BIGINT PRIMARY KEY,
+    LoginName NVARCHAR(256),
+    PrincipalName NVARCHAR(256),
+    Password NVARCHAR(256),
+    DomainID BIGINT
 );
 CREATE TABLE ABMobileSettings
 (
-    PrincipalID BIGINT NOT NULL PRIMARY KEY,
+    PrincipalID BIGINT PRIMARY KEY,
     RightGrouping NVARCHAR(MAX),
     CenterGrouping NVARCHAR(MAX),
     LeftGrouping NVARCHAR(MAX)

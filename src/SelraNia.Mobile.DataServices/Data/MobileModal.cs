@@ -167,7 +167,11 @@ namespace SelraNia.Mobile.Data
         {
             PrincipalItem principal = DashboardModal.Modal.GetPrincipal();
 
-            byte[] log = File.ReadAllBytes(Log.GetLogPath());
+            byte[] log;
+            lock (Log)
+            {
+                log = File.ReadAllBytes(Log.GetLogPath());
+            }
             string emailAddress = GlobalSettings.ServerSettings["SelraNia.Server.Alert"].AsString("SupportServiceEmailAddress");
             string recip = emailAddress;
             string body = $"Sent by UserID: {principal.PrincipalID}\r\nLoginName: {principal.LoginName}\r\nName: {principal.PrincipalName}\r\n" ?? "";

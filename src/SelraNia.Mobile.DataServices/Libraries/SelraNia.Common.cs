@@ -19,7 +19,10 @@ namespace SelraNia.Common.Logging
 
             public void Debug(string message)
             {
-                File.AppendAllText(GetLogPath(), $"{DateTime.Now:s} DEBUG {message}\r\n");
+                lock (this)
+                {
+                    File.AppendAllText(GetLogPath(), $"{DateTime.Now:s} DEBUG {message}\r\n");
+                }
             }
         }
     }
