@@ -173,12 +173,11 @@ namespace SelraNia.Mobile.Data
                 log = File.ReadAllBytes(Log.GetLogPath());
             }
             string emailAddress = GlobalSettings.ServerSettings["SelraNia.Server.Alert"].AsString("SupportServiceEmailAddress");
-            string recip = emailAddress;
-            string body = $"Sent by UserID: {principal.PrincipalID}\r\nLoginName: {principal.LoginName}\r\nName: {principal.PrincipalName}\r\n" ?? "";
+            string body = $"Sent by UserID: {principal.PrincipalID}\r\nLoginName: {principal.LoginName}\r\nName: {principal.PrincipalName}\r\n";
             AlertDetails details = new AlertDetails()
             {
                 From = emailAddress,
-                To = recip,
+                To = emailAddress,
                 Subject = "Dashboard log sent by: " + principal.PrincipalName,
                 Body = body,
                 Attachments = new List<AttachmentDetails>()
