@@ -12,7 +12,7 @@ using Top.Service.Common.Entities;
 
 namespace SelraNia.Server.HttpHandlers.Dashboard.Handlers
 {
-    public class MobileLoginHandler : SelraNia.Server.HttpHandlers.Handlers.HandlerBase
+    public class MobileLoginHandler : HandlerBase
     {
         public override void HandleRequest(HttpContext context)
         {
